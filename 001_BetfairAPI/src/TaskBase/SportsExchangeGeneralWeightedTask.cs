@@ -1,6 +1,5 @@
 using BetfairAPI.Betfair.Sports.Exchange;
 using BetfairAPI.DataTypes;
-using BetfairAPITask;
 
 namespace BetfairAPI.TaskBase
 {

@@ -1,4 +1,3 @@
-using BetfairAPITask;
 using BetfairAPI.Betfair.Sports.Exchange;
 using BetfairAPI.DataTypes;
 

@@ -1,4 +1,3 @@
-using BetfairAPITask;
 using BetfairAPI.Betfair.Sports.Global;
 
 using System;
@@ -132,7 +131,7 @@ namespace BetfairAPI.TaskBase
             LoginResp rsp = null;
             switch (exchange)
             {
-                case ProductExchange.BetDaq:
+                case ProductExchange.Betdaq:
                     rsp = new BetfairAPI.Betdaq.Proxy.Tasks.LoginTask(loginReq, BetdaqDomain.Value).Execute();
                     break;
                 case ProductExchange.Matchbook:

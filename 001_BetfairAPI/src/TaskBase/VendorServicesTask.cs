@@ -1,4 +1,3 @@
-using BetfairAPITask;
 
 using BetfairAPI.Betfair.Vendor.Services;
 
