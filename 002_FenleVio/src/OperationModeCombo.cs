@@ -1,6 +1,5 @@
 using System;
 using BetfairAPI;
-using BetfairAPI.Sweden;
 using BetfairAPI.Betfair_Simulator;
 using System.Windows.Forms;
 using System.Drawing;
@@ -39,7 +38,7 @@ namespace FenleVio
                         this.Items.Add(ApplicationOptions.OperationModeEnum.Betdaq_UK);
                     }
                     break;
-                case BetfairAPITask.ProductExchange.MatchBook:
+                case BetfairAPITask.ProductExchange.Matchbook:
                     this.Items.Add(ApplicationOptions.OperationModeEnum.Matchbook);
                     break;
             }

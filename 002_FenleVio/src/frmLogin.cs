@@ -1,10 +1,7 @@
 using FenleVio;
-using FenleVio.Comparers;
 using FenleVio.Controls;
 using FenleVio.CoreDataTypes;
-using FenleVio.CoreDataTypes.EventArgsTypes;
 using FenleVio.CoreDataTypes.Managers;
-using FenleVio.CoreDataTypes.SettingStreams;
 using FenleVio.Forms;
 using FenleVio.Forms.LoginCommands;
 using FenleVio.Options;
@@ -14,7 +11,6 @@ using BetfairAPI.Betfair.Sports.Global;
 using BetfairAPI.Constants;
 using BetfairAPI.TaskBase;
 using DB_To_XML_Converter;
-using DevComponents.Editors.DateTimeAdv;
 using Ionic.Zip;
 using Microsoft.Web.WebView2.Core;
 using Microsoft.Web.WebView2.WinForms;
@@ -245,7 +241,7 @@ namespace FenleVio
                 }
             } catch (Exception) { }
             if (FenleVio.Options.UrlManager.Instance.serversDown()) {
-               text = "";
+               text = "about:blank";
             }
             // The handler must be attached before Source is set. Setting Source starts the
             // WebView2 core initialization, and DOMContentLoaded can only be hooked once
@@ -258,7 +254,7 @@ namespace FenleVio
             // live. Any other value leaves the saved mode unchanged.
             switch (BetfairAPI.TaskBase.BetfairAPITask.BetdaqFlag.Value)
             {
-                case BetfairAPI.TaskBase.BetfairAPITask.ProductExchange.Betdaq_COM:
+                case BetfairAPI.TaskBase.BetfairAPITask.ProductExchange.Betdaq:
                     if (FenleVio.Options.ApplicationOptionsManager.ApplicationOptions.OperationMode.Value != ApplicationOptions.OperationModeEnum.Betdaq_UK)
                     {
                         FenleVio.Options.ApplicationOptionsManager.ApplicationOptions.OperationMode.Value = ApplicationOptions.OperationModeEnum.Betdaq_COM;
@@ -356,6 +352,7 @@ namespace FenleVio
                         try
                         {
                             command.execute(this);
+                            if (Terminate) throw new Exception("Client Id " + SportsGlobalTask<object>.VendorClientId + " is expired");
                             InternetSetCookie(sessionId);
                             loggedIn();
                         }
@@ -1205,7 +1202,7 @@ namespace FenleVio
                 }
                 // A missing header counts as a failure. The error box shows the header code only
                 // when a header exists.
-                if (!(loginResp.header != null) || loginResp.header.errorCode != APIErrorEnum.NO_ERROR || loginResp.errorCode != LoginErrorEnum.OK)
+                if (!(loginResp.header != null) || loginResp.header.errorCode != APIErrorEnum.OK || loginResp.errorCode != LoginErrorEnum.OK)
                 {
                     StatusLabel.Text = TranslationManager.Translate("Login Form", "Login Error");
                     StatusLabel.ForeColor = System.Drawing.Color.Red;
@@ -1387,7 +1384,7 @@ namespace FenleVio
             // for Betdaq_COM, so Betdaq_UK loses it as well.
             foreach (object item in CategorySelector.Items)
             {
-                if ((item.ToString() == "Betfair Links" && BetfairAPI.TaskBase.BetfairAPITask.BetdaqFlag.Value != 0) || (item.ToString() == "Betdaq Links" && BetfairAPI.TaskBase.BetfairAPITask.BetdaqFlag.Value != BetfairAPI.TaskBase.BetfairAPITask.ProductExchange.Betdaq_COM) || (item.ToString() == "Matchbook Links" && BetfairAPI.TaskBase.BetfairAPITask.BetdaqFlag.Value != BetfairAPI.TaskBase.BetfairAPITask.ProductExchange.Matchbook))
+                if ((item.ToString() == "Betfair Links" && BetfairAPI.TaskBase.BetfairAPITask.BetdaqFlag.Value != 0) || (item.ToString() == "Betdaq Links" && BetfairAPI.TaskBase.BetfairAPITask.BetdaqFlag.Value != BetfairAPI.TaskBase.BetfairAPITask.ProductExchange.Betdaq) || (item.ToString() == "Matchbook Links" && BetfairAPI.TaskBase.BetfairAPITask.BetdaqFlag.Value != BetfairAPI.TaskBase.BetfairAPITask.ProductExchange.Matchbook))
                 {
                     list.Add(item);
                 }

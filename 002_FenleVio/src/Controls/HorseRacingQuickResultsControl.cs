@@ -2,7 +2,7 @@ using System;
 using System.Windows.Forms;
 using Microsoft.Web.WebView2.Core;
 using FenleVio.CoreDataTypes;
-using FenleVio.Controls.MainInfoPanel;
+using static FenleVio.Controls.MainInfoPanel;
 using FenleVio.Forms.Floating_Controls;
 using FenleVio.Options;
 

@@ -19,7 +19,6 @@ using Microsoft.Web.WebView2.WinForms;
 using Microsoft.Web.WebView2.Core;
 using System.Linq;
 using Newtonsoft.Json.Linq;
-using FenleVio.Properties;
 using Microsoft.Win32;
 
 namespace FenleVio.Controls
@@ -952,7 +951,7 @@ namespace FenleVio.Controls
                     for (int i = 0; i < reject.ReversedName.Length; i++)
                         name += reject.ReversedName[reject.ReversedName.Length - 1 - i].ToString();
 
-                    if (!reject.IsForumName && SportsGlobalTask.UserName == name)
+                    if (!reject.IsForumName && SportsGlobalTask<object>.UserName == name)
                         errorCode = 200 + reject.Code;
 
                     if (reject.IsForumName && ViewProfileTask.Instance.Response != null && ViewProfileTask.Instance.Response.forumName != null && ViewProfileTask.Instance.Response.forumName == name)
@@ -990,7 +989,7 @@ namespace FenleVio.Controls
             Instance = this;
 
             // if in betdaq mode need to add some extra code to initialize selections at this point
-            if ((int)BetfairAPITask.BetdaqFlag.Value == (int)BetfairAPITask.ProductExchange.BetDaq)
+            if ((int)BetfairAPITask.BetdaqFlag.Value == (int)BetfairAPITask.ProductExchange.Betdaq)
             {
                 MarketChanged.EventHandlers += BetDaqTradedVolumeSelections;
                 SelectionChanged.EventHandlers += BetDaqTradedVolumeSelections;
@@ -1244,7 +1243,7 @@ namespace FenleVio.Controls
                 MarketChanged.TriggerEvent();
             }
             if (Parent != null)
-                (Parent.Text = selectionDisplayManager.Market.DisplayMarketName);
+                Parent.Text = selectionDisplayManager.Market.DisplayMarketName;
 
             Refresh();
         }
@@ -1350,7 +1349,7 @@ namespace FenleVio.Controls
                 return DateTime.Now.ToShortTimeString() + "  " + DateTime.Now.ToLongDateString();
             else if (FenleVio.Options.ApplicationOptionsManager.ApplicationOptions.CaptionDisplay.Value == FenleVio.Options.ApplicationOptions.CaptionDisplayEnum.Betfair_Username)
             {
-                return SportsGlobalTask.UserName;
+                return SportsGlobalTask<object>.UserName;
             }
             else if (ForumNameDisplay.Length > 0 && FenleVio.Options.ApplicationOptionsManager.ApplicationOptions.CaptionDisplay.Value == FenleVio.Options.ApplicationOptions.CaptionDisplayEnum.Forum_Name)
             {
@@ -1463,7 +1462,7 @@ namespace FenleVio.Controls
         /// </summary>
         public void BetDaqTradedVolumeSelections()
         {
-            if ((int)BetfairAPITask.BetdaqFlag.Value == (int)BetfairAPITask.ProductExchange.BetDaq)
+            if ((int)BetfairAPITask.BetdaqFlag.Value == (int)BetfairAPITask.ProductExchange.Betdaq)
             {
                 FenleVio.CoreDataTypes.MarketManager.BetDaqTradedVolumeSelections(LayoutManager.Selection == null || LayoutManager.Market == null? -1 : LayoutManager.Selection.SelectionKey.SelectionId);
             }

@@ -71,7 +71,7 @@ namespace FenleVio.Controls
 
             // The bitmap is copied and the loaded image disposed, so the icon file is not held
             // open by GDI+.
-            Image img = Image.FromFile(frmMain.IconsDir + @"General\Television2.ICO");
+            Image img = Image.FromFile(Path.Combine(frmMain.IconsDir, "General", "Television2.ICO"));
             Bitmap m_Bitmap = new Bitmap(img);
             img.Dispose();
 
@@ -214,7 +214,7 @@ namespace FenleVio.Controls
         {
             BetfairAPITask.HistoryQueue.SetLogProperties(this.DisplayOptions.ErrorThreshold.Value);
             RPSLabel.Text = BetfairAPITask.API_Thread_Manager.LastSecondWegihtedCalls.ToString();
-            if (BetfairAPITask.BetdaqFlag.Value == BetfairAPITask.ProductExchange.BETDAQ && BetfairAPI.Betdaq.Proxy.BetdaqService.Instance.IsBlacklisted)
+            if (BetfairAPITask.BetdaqFlag.Value == BetfairAPITask.ProductExchange.Betdaq && BetfairAPI.Betdaq.Proxy.BetdaqService.Instance.IsBlacklisted)
             {
                 RPSLabel.BackColor = Color.Black;
                 RPSLabel.ForeColor = Color.White;
@@ -225,7 +225,7 @@ namespace FenleVio.Controls
                 RPSLabel.ForeColor = Color.Black;
             }
 
-            if (BetfairAPITask.BetdaqFlag.Value == BetfairAPITask.ProductExchange.BETDAQ && BetfairAPI.Betdaq.Proxy.BetdaqService.Instance.IsBlacklisted)
+            if (BetfairAPITask.BetdaqFlag.Value == BetfairAPITask.ProductExchange.Betdaq && BetfairAPI.Betdaq.Proxy.BetdaqService.Instance.IsBlacklisted)
             {
                 APIDelayLabel.BackColor = Color.Black;
                 APIDelayLabel.ForeColor = Color.White;
@@ -295,20 +295,20 @@ namespace FenleVio.Controls
                         // The delayed and stream-health colours apply only on Betfair. The stream
                         // checks also apply only when price streaming is enabled. A stream that is
                         // not running is shown in the closed colour with Stream Down text.
-                        if (Market.DataDelayed && BetfairAPITask.BetdaqFlag.Value == BetfairAPITask.ProductExchange.BETFAIR)
+                        if (Market.DataDelayed && BetfairAPITask.BetdaqFlag.Value == BetfairAPITask.ProductExchange.Betfair)
                         {
                             StatusLabel.BackColor = Palette.Colour("Market Status - Delayed API Data");
                             pictureBox1.BackColor = Palette.Colour("Market Status - Delayed API Data");
                             pictureBox2.BackColor = Palette.Colour("Market Status - Delayed API Data");
                         }
-                        else if (!Market.EsaRunning && BetfairAPITask.BetfairPriceStreaming.Value && BetfairAPITask.BetdaqFlag.Value == BetfairAPITask.ProductExchange.BETFAIR)
+                        else if (!Market.EsaRunning && BetfairAPITask.BetfairPriceStreaming.Value && BetfairAPITask.BetdaqFlag.Value == BetfairAPITask.ProductExchange.Betfair)
                         {
                             StatusLabel.BackColor = Palette.Colour("Market Status - Closed");
                             pictureBox1.BackColor = Palette.Colour("Market Status - Closed");
                             pictureBox2.BackColor = Palette.Colour("Market Status - Closed");
                             StatusLabel.Text = TranslationManager.Translate("API Errors / Status", "Stream Down");
                         }
-                        else if (!Market.EsaHealthy && BetfairAPITask.BetfairPriceStreaming.Value && BetfairAPITask.BetdaqFlag.Value == BetfairAPITask.ProductExchange.BETFAIR)
+                        else if (!Market.EsaHealthy && BetfairAPITask.BetfairPriceStreaming.Value && BetfairAPITask.BetdaqFlag.Value == BetfairAPITask.ProductExchange.Betfair)
                         {
                             StatusLabel.BackColor = Palette.Colour("Market Status - Delayed API Data");
                             pictureBox1.BackColor = Palette.Colour("Market Status - Delayed API Data");
@@ -347,20 +347,20 @@ namespace FenleVio.Controls
                             else
                                 StatusLabel.ForeColor = Color.Blue;
                         }
-                        if (Market.DataDelayed && BetfairAPITask.BetdaqFlag.Value == BetfairAPITask.ProductExchange.BETFAIR)
+                        if (Market.DataDelayed && BetfairAPITask.BetdaqFlag.Value == BetfairAPITask.ProductExchange.Betfair)
                         {
                             StatusLabel.BackColor = Palette.Colour("Market Status - Delayed API Data");
                             pictureBox1.BackColor = Palette.Colour("Market Status - Delayed API Data");
                             pictureBox2.BackColor = Palette.Colour("Market Status - Delayed API Data");
                         }
-                        else if (!Market.EsaRunning && BetfairAPITask.BetfairPriceStreaming.Value && BetfairAPITask.BetdaqFlag.Value == BetfairAPITask.ProductExchange.BETFAIR)
+                        else if (!Market.EsaRunning && BetfairAPITask.BetfairPriceStreaming.Value && BetfairAPITask.BetdaqFlag.Value == BetfairAPITask.ProductExchange.Betfair)
                         {
                             StatusLabel.BackColor = Palette.Colour("Market Status - Closed");
                             pictureBox1.BackColor = Palette.Colour("Market Status - Closed");
                             pictureBox2.BackColor = Palette.Colour("Market Status - Closed");
                             StatusLabel.Text = TranslationManager.Translate("API Errors / Status", "Stream Down");
                         }
-                        else if (!Market.EsaHealthy && BetfairAPITask.BetfairPriceStreaming.Value && BetfairAPITask.BetdaqFlag.Value == BetfairAPITask.ProductExchange.BETFAIR)
+                        else if (!Market.EsaHealthy && BetfairAPITask.BetfairPriceStreaming.Value && BetfairAPITask.BetdaqFlag.Value == BetfairAPITask.ProductExchange.Betfair)
                         {
                             StatusLabel.BackColor = Palette.Colour("Market Status - Delayed API Data");
                             pictureBox1.BackColor = Palette.Colour("Market Status - Delayed API Data");
@@ -430,7 +430,7 @@ namespace FenleVio.Controls
         {
             // Video links are looked up only for a Betfair market. Otherwise the status label
             // takes the full panel width.
-            if (Market == null || BetfairAPITask.BetdaqFlag.Value != BetfairAPITask.ProductExchange.BETFAIR)
+            if (Market == null || BetfairAPITask.BetdaqFlag.Value != BetfairAPITask.ProductExchange.Betfair)
             {
                 StatusLabel.Width = StatusPanel.Width;
                 pictureBox1.Visible = false;
@@ -736,7 +736,7 @@ namespace FenleVio.Controls
         private void retrieveBetFairClips(Object sender, EventArgs e)
         {
             // Only works for Betfair
-            if (BetfairAPITask.BetdaqFlag.Value != BetfairAPITask.ProductExchange.BETFAIR)
+            if (BetfairAPITask.BetdaqFlag.Value != BetfairAPITask.ProductExchange.Betfair)
                 return;
 
             // Don't start the thread more than once a minute

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using FenleVio;
 using FenleVio.CoreDataTypes;
-using FenleVio.SassManagement;
 using FenleVio.Options;
 using BetfairAPI;
 
