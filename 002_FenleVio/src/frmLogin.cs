@@ -691,6 +691,9 @@ namespace FenleVio
             StartPosition = FormStartPosition.CenterParent;
             Text = "Want to Play?";
             Activated += new EventHandler(frmLogin_Activated);
+            // Mono raises Activated only through a window manager; Shown runs the first pass
+            // (language selection, auto login) without one.
+            Shown += new EventHandler(frmLogin_Activated);
             panel1.ResumeLayout(false);
             panel3.ResumeLayout(false);
             ResumeLayout(false);

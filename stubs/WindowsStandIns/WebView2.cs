@@ -1,5 +1,6 @@
 // Stand-in for the Windows-only WebView2 runtime (Microsoft.Web.WebView2.WinForms): it renders nothing and fetches nothing.
 using System;
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using Microsoft.Web.WebView2.Core;
@@ -40,8 +41,14 @@ namespace Microsoft.Web.WebView2.WinForms
             }
         }
 
+        /// <summary>
+        /// The scripts run and the addresses navigated to, in order (for tests).
+        /// </summary>
+        public readonly List<string> Scripts = new List<string>(), Pages = new List<string>();
+
         public Task<string> ExecuteScriptAsync(string javaScript)
         {
+            Scripts.Add(javaScript);
             // No page runs here; "null" is what a script with no value returns.
             return Task.FromResult("null");
         }
@@ -60,6 +67,7 @@ namespace Microsoft.Web.WebView2.WinForms
 
         void Navigated()
         {
+            Pages.Add(source.ToString());
             NavigationStarting?.Invoke(this, new CoreWebView2NavigationStartingEventArgs());
             NavigationCompleted?.Invoke(this, new CoreWebView2NavigationCompletedEventArgs(true));
             CoreWebView2.RaiseDOMContentLoaded();

@@ -76,6 +76,8 @@ namespace FenleVio.Controls
 			AutoRefreshTimer_Tick(null, null);
 
 			DisplayOptions.AutoRefresh.OnChanged.EventHandlers += OnRefreshIntervalChanged;
+			// A new interval, chosen in the panel menu, also reloads the page at once.
+			DisplayOptions.AutoRefresh.OnChanged.EventHandlers += RefreshData;
 			// Applies the stored interval now; the handler only fires on later changes.
 			OnRefreshIntervalChanged();
 			

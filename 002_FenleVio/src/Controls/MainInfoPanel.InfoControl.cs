@@ -791,10 +791,10 @@ namespace FenleVio.Controls
 
             public void SetControlOrder()
             {
-                // Each SendToBack moves a container to the end of the Top-docked stack, so walking
-                // MarketControls in key order leaves the first entry at the top and the last at
-                // the bottom.
-                foreach (var kvp in LayoutManager.MarketControls)
+                // Each SendToBack moves a container to the back of the z-order, which Top docking
+                // lays out first (topmost), so walking MarketControls from the last key to the
+                // first leaves the first entry at the top and the last at the bottom.
+                foreach (var kvp in LayoutManager.MarketControls.Reverse())
                     kvp.Value.ControlContainer.SendToBack();
             }
 
@@ -1127,7 +1127,8 @@ namespace FenleVio.Controls
             SelectionGraphControl = new SelectionGraphControl(LayoutManager, this);
             EventRulesControl = new MarketInformationControl(LayoutManager, this);
             PendingBetsControl = new FenleVio.Controls.PendingBets.PendingBetsControlObjects.PendingBetsControl(LayoutManager, this);
-
+            HorseRacingLiveInfoControl = new HorseRacingLiveInfoControl(LayoutManager, this);
+            HorseRacingQuickResultsControl = new HorseRacingQuickResultsControl(LayoutManager, this);
 
 
 
@@ -1188,7 +1189,11 @@ namespace FenleVio.Controls
 
             FenleVio.CoreDataTypes.CurrentMarketMenuItem.MarketSelected.EventHandlers += SetMarket;
             FenleVio.Options.ApplicationOptionsManager.ApplicationOptions.CaptionDisplay.OnChanged.EventHandlers += Refresh;
+            ViewProfileTask.DataRetrieved.EventHandlers += () => ForumNameDisplay = ViewProfileTask.Instance.Response.forumName ?? "";
             ViewProfileTask.DataRetrieved.EventHandlers += Refresh;
+            // The Betfair profile is read here, after login, so the caption and LoadError have its names.
+            if ((int)BetfairAPITask.BetdaqFlag.Value == (int)BetfairAPITask.ProductExchange.Betfair)
+                ViewProfileTask.Instance.Execute();
 
             BetfairAPITask.QueueRecursiveCalls.EventHandlers += SetCaptionClock;
 

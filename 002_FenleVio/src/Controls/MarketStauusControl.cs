@@ -126,7 +126,8 @@ namespace FenleVio.Controls
             StatusLabel.Location = new Point(19, 0);
             StatusLabel.Size = new Size(223, 30);
             StatusLabel.TabIndex = 1;
-            StatusLabel.Font = new Font("Tahoma", 20.0f, FontStyle.Bold, GraphicsUnit.Point, ((byte)(0)));
+            // 18 points fit the 30-pixel row: Mono draws no text line that does not fit whole.
+            StatusLabel.Font = new Font("Tahoma", 18.0f, FontStyle.Bold, GraphicsUnit.Point, ((byte)(0)));
 
             BookBackLabel.TextAlign = BookLayLabel.TextAlign = StatusLabel.TextAlign = ContentAlignment.MiddleCenter;
             StatusPanel.Controls.Add(pictureBox1);

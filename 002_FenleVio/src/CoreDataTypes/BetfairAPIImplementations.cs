@@ -97,10 +97,19 @@ namespace FenleVio.CoreDataTypes
             }
 
             /// <summary>
-            /// True while part of the stake may still be matched: being placed, or a remainder on
-            /// the book. A partly matched bet stays Unmatched until it is fully matched or ends.
+            /// True while nothing of the stake is matched yet: being placed, or whole on the book.
+            /// A partly matched bet is neither Unmatched nor FullyMatched.
             /// </summary>
             public bool Unmatched
+            {
+                get { return Live && (order == null || order.SizeMatched <= 0); }
+            }
+
+            /// <summary>
+            /// True while part of the stake may still be matched: being placed, or a remainder on
+            /// the book.
+            /// </summary>
+            internal bool Live
             {
                 get { return Error == null && (Pending || (order != null && order.SizeRemaining > 0)); }
             }

@@ -158,12 +158,26 @@ namespace FenleVio.CoreDataTypes
             {
                 switch (MarketStatus)
                 {
-                    case BetfairAPI.MarketStatusEnum.ACTIVE: return TranslationManager.Translate("Market Status", "Active");
+                    case BetfairAPI.MarketStatusEnum.ACTIVE: return StartTime == DateTime.MinValue ? TranslationManager.Translate("Market Status", "Active") : TimeToOff;
                     case BetfairAPI.MarketStatusEnum.ACTIVE_INPLAY: return TranslationManager.Translate("Market Status", "In-Play");
                     case BetfairAPI.MarketStatusEnum.SUSPENDED: return TranslationManager.Translate("Market Status", "Suspended");
                     case BetfairAPI.MarketStatusEnum.CLOSED: return TranslationManager.Translate("Market Status", "Closed");
                     default: return TranslationManager.Translate("Market Status", "Inactive");
                 }
+            }
+        }
+
+        /// <summary>
+        /// The time to the scheduled start as hh:mm:ss (hours past a day keep counting), with a
+        /// leading '-' once the start has passed; the status panel colours it by that sign.
+        /// </summary>
+        string TimeToOff
+        {
+            get
+            {
+                var t = StartTime.ToUniversalTime() - DateTime.UtcNow;
+                var a = t.Duration();
+                return (t.Ticks < 0 ? "-" : "") + string.Format("{0:00}:{1:00}:{2:00}", Math.Floor(a.TotalHours), a.Minutes, a.Seconds);
             }
         }
 
@@ -344,7 +358,7 @@ namespace FenleVio.CoreDataTypes
             {
                 if (bet.Seen(info.Sequence))
                     betsChanged = true;
-                if (!bet.Unmatched)
+                if (!bet.Live)
                     liveBets.Remove(bet);
             }
             bool pricesChanged = prices.ToString() != priceSignature;

@@ -135,9 +135,8 @@ namespace FenleVio.Controls.InRunning
 		{
 			try
 			{
-				// The cast assumes a mouse click. A keyboard-raised click lands in the catch and
-				// is only logged.
-				if ((e as MouseEventArgs).Button.Equals(MouseButtons.Right))
+				// A click that is not a mouse click (from the keyboard) counts as a left click.
+				if ((e as MouseEventArgs)?.Button == MouseButtons.Right)
 				{
 					inRunningStakeButtonsMenu.Show(MousePosition);
 				}

@@ -2,15 +2,13 @@ namespace FenleVio.Controls.InRunning
 {
     /// <summary>
     /// How the stake buttons paint their background (InRunningStakeButton.OnPaintBackground).
-    /// Plain leaves the background unpainted.
     /// </summary>
     public enum StakeButtonOptionsEnum
     {
         LogStakes,
         LinearStakes,
         Priced1Up,
-        PricedUpDown,
-        Plain
+        PricedUpDown
     }
 
     /// <summary>

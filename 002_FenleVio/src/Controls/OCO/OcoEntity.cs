@@ -88,13 +88,13 @@ namespace FenleVio.Controls.OCO
                     return;
 
                 // 1 means the exit is partly matched, so the stop is resized; 0 means fully
-                // unmatched, so the stop is checked for a trigger.
+                // unmatched. In both cases the stop is then checked for a trigger.
                 int exitResult = ExitBetMatched( unmatchedBets, matchedBets );
                 if ( exitResult == 1 )
                 {
                     this.AdjustStopBet();
                 }
-                else if ( exitResult == 2 || exitResult == 3 )
+                if ( exitResult == 2 || exitResult == 3 )
                 {
                     return;
                 }
