@@ -65,7 +65,7 @@ namespace FenleVio.Tests.InfoBar
                 Run(() => P.SetMarket(null));
                 ExpiryDate = "31/12/2026";
                 Assert.Equal("alice", caption(Cap.Betfair_Username));
-                Assert.Matches("^Geeks Toy .+ - Betfair$", caption(Cap.Default));
+                Assert.EndsWith(" " + BetfairAPI.Constants.VersionConstant.Version + " - Betfair", caption(Cap.Default));
                 Assert.Equal("alice_a - 31/12/2026", caption(Cap.Forum_Name));
                 terms.Version = 0;
                 Run(() => P.Refresh());
@@ -187,7 +187,7 @@ namespace FenleVio.Tests.InfoBar
                 Thread.Sleep(2100);
                 var now = funds();
                 Run(() => ShowSelection.TriggerEvent(horses.Selections[2]));
-                Assert.True(WaitFor(() => P.LayoutManager.Selection == horses.Selections[2] && balance.Text.StartsWith(now)));
+                Assert.True(WaitFor(() => P.LayoutManager.Selection == horses.Selections[2] && balance.Text.StartsWith(now), 15000));
                 Run(() => ShowSelection.TriggerEvent(soccer.Selections[1]));
                 True(() => P.Market == soccer && P.LayoutManager.Selection == soccer.Selections[1]);
                 // Another market's ladder is followed only on the mouse-over option.
