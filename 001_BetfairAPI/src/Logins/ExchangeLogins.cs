@@ -30,7 +30,7 @@ namespace BetfairAPI.Betdaq.Proxy.Tasks
         public LoginResp Execute()
         {
             HttpStatusCode status;
-            var body = "username=" + HttpUtility.UrlEncode(request.username) + "&password=" + HttpUtility.UrlEncode(request.password);
+            var body = new BetfairAPI.ApiNg_Proxy.LoginRequest(null) { username = request.username, password = request.password }.SerializeObject();
             var reply = JObject.Parse(Http.Send("POST", "https://" + domain + "/api/login", body, "application/x-www-form-urlencoded", null, out status));
             var token = (string)reply["sessionToken"];
             return string.IsNullOrEmpty(token) ? LoginResp.Failure((string)reply["errorCode"]) : LoginResp.Success(token);
@@ -142,7 +142,7 @@ namespace BetfairAPI.SportsBook
         {
             HttpStatusCode status;
             var url = paddyPower ? "https://identitysso.paddypower.com/api/login" : "https://identitysso.betfair.com/api/login";
-            var body = "username=" + HttpUtility.UrlEncode(request.username) + "&password=" + HttpUtility.UrlEncode(request.password);
+            var body = new BetfairAPI.ApiNg_Proxy.LoginRequest(null) { username = request.username, password = request.password }.SerializeObject();
             var headers = new Dictionary<string, string>() { { "Accept", "application/json" }, { "X-Application", appKey } };
             var reply = JObject.Parse(Http.Send("POST", url, body, "application/x-www-form-urlencoded", headers, out status));
             return (string)reply["status"] == "SUCCESS" ? LoginResp.Success((string)reply["token"]) : LoginResp.Failure((string)reply["error"]);
