@@ -1,5 +1,8 @@
 using System;
 using System.Linq;
+using System.Reflection;
+using System.Reflection.Emit;
+using System.Threading;
 using BetfairAPI.ApiNg_Proxy;
 using BetfairAPI.Betfair.Sports.Global;
 using BetfairAPI.TaskBase;
@@ -94,6 +97,30 @@ namespace FenleVio.Tests.Api
             SportsGlobalTask<object>.LogOut(exchange);
 
             Assert.False(Server.IsSessionLive(token));
+        }
+
+        [Fact]
+        public void FirstReadsOfTheSessionMapFromTwoThreadsAtOnceDoNotThrow()
+        {
+            // Each closed type has a map of its own, so every round starts on an empty one.
+            var module = AssemblyBuilder.DefineDynamicAssembly(new AssemblyName("Rounds"), AssemblyBuilderAccess.Run).DefineDynamicModule("Rounds");
+            int failures = 0;
+            for (int round = 0; round < 100; round++)
+            {
+                var get = typeof(SportsGlobalTask<>).MakeGenericType(module.DefineType("R" + round).CreateType()).GetMethod("GetSessionToken");
+                var start = new Barrier(2);
+                ThreadStart read = () =>
+                {
+                    start.SignalAndWait();
+                    try { get.Invoke(null, new object[] { ProductExchange.Betfair }); }
+                    catch (TargetInvocationException) { Interlocked.Increment(ref failures); }
+                };
+                var other = new Thread(read);
+                other.Start();
+                read();
+                other.Join();
+            }
+            Assert.Equal(0, failures);
         }
     }
 }

@@ -29,8 +29,7 @@ namespace BetfairAPI.TaskBase
         }
 
         /// <summary>
-        /// One LoginInfo per exchange. SetLoginInfo locks this map; GetLoginInfo reads and adds to
-        /// it without the lock.
+        /// One LoginInfo per exchange. SetLoginInfo and GetLoginInfo both lock this map.
         /// </summary>
         static Dictionary<ProductExchange, LoginInfo> ExchangeLoginInfo = new Dictionary<ProductExchange, LoginInfo>();
         public static string VendorClientId;
@@ -56,10 +55,13 @@ namespace BetfairAPI.TaskBase
         /// </summary>
         static LoginInfo GetLoginInfo(ProductExchange Exchange)
         {
-            if (!ExchangeLoginInfo.ContainsKey(Exchange))
-                ExchangeLoginInfo.Add(Exchange, new LoginInfo());
-            var info = ExchangeLoginInfo[Exchange];
-            return info;
+            lock (ExchangeLoginInfo)
+            {
+                if (!ExchangeLoginInfo.ContainsKey(Exchange))
+                    ExchangeLoginInfo.Add(Exchange, new LoginInfo());
+                var info = ExchangeLoginInfo[Exchange];
+                return info;
+            }
         }
 
         /// <summary>
