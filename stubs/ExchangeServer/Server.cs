@@ -243,11 +243,11 @@ namespace ExchangeServer
 
         Reply VideoList()
         {
-            var sb = new StringBuilder("var clipsArray=new Array();");
+            var sb = new StringBuilder().AppendLine("var clipsArray=new Array();");
             for (int i = 0; i < Data.Videos.Count; i++)
             {
                 var v = Data.Videos[i];
-                sb.Append($"clipsArray[{i}]=new clip('{v.ExchangeId}','{v.MarketId}','{v.MarketEventId}','{v.ProviderId}');");
+                sb.AppendLine($"clipsArray[{i}]=new clip('{v.ExchangeId}','{v.MarketId}','{v.MarketEventId}','{v.ProviderId}');");
             }
             return Text(200, "text/javascript", sb.ToString());
         }

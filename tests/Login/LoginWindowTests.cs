@@ -105,6 +105,24 @@ namespace FenleVio.Tests.Login
         }
 
         [Fact]
+        public void ServersDownGiveABlankSplashPage()
+        {
+            var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+            var down = typeof(UrlManager).GetField("down", flags);
+            var checkedAt = typeof(UrlManager).GetField("checkedAt", flags);
+            down.SetValue(UrlManager.Instance, true);
+            checkedAt.SetValue(UrlManager.Instance, DateTime.Now);
+            try
+            {
+                WithLogin((form, _) => Assert.Equal("about:blank", Get<WebView2>(form, "WebView2").Source.AbsoluteUri));
+            }
+            finally
+            {
+                checkedAt.SetValue(UrlManager.Instance, DateTime.MinValue);
+            }
+        }
+
+        [Fact]
         public void BetfairModesSetTrainingModeAndTheSimulatorBank()
         {
             WithLogin((form, _) =>

@@ -154,10 +154,10 @@ namespace FenleVio.Tests.Oco
             return Pending().Single();
         }
 
-        // Bob places an order at the stand-in, on alice's runner.
-        void Bob(string side, double price, double size)
+        // Bob (or another user) places an order at the stand-in, on alice's runner.
+        void Bob(string side, double price, double size, string user = "bob")
         {
-            var headers = new NameValueCollection { { "X-Authentication", Server.CreateSession("Betfair", "bob") }, { "X-Application", "app-key" } };
+            var headers = new NameValueCollection { { "X-Authentication", Server.CreateSession("Betfair", user) }, { "X-Application", "app-key" } };
             var body = FormattableString.Invariant($"{{'method':'SportsAPING/v1.0/placeOrders','params':{{'marketId':'{marketId}','instructions':[{{'selectionId':{runner},'side':'{side}','limitOrder':{{'size':{size},'price':{price}}}}}]}}}}");
             Assert.Contains("\"SUCCESS\"", Server.Handle("POST", "/api.betfair.com/exchange/betting/json-rpc/v1", headers, Encoding.UTF8.GetBytes(body)).Text);
         }
@@ -218,16 +218,22 @@ namespace FenleVio.Tests.Oco
         }
 
         [Fact]
-        public void PriceAtTheStopPlacesTheStopBetAndCancelsTheExit()
+        public void PriceAtTheStopPlacesTheStopBetAndCancelsOnlyTheExit()
         {
             Bet(true, 3.0, 10, 2.5, 3.5);
             var exit = Placed("LAY", 2.5);
             Stop();
+            // Alice's own lay at the exit price, apart from the order.
+            Bob("LAY", 2.5, 4, "alice");
+            var own = Alice("LAY", 2.5).Last();
+            Seen(own);
 
             Server.SetPrices(marketId, runner, new[] { 3.45 }, new[] { 3.5, 3.55, 3.6 });
 
             Assert.Equal(8.57, Placed("LAY", 3.6).SizeMatched);
             AssertEnded(exit);
+            Ui.Pump(600);
+            Assert.Equal(4, own.SizeRemaining);
         }
 
         [Fact]
@@ -313,14 +319,21 @@ namespace FenleVio.Tests.Oco
         }
 
         [Fact]
-        public void EntryPartlyMatchedEndsTheOrder()
+        public void EntryPartlyMatchedWaitsForTheRestThenPlacesTheExitAndTheStop()
         {
             Server.SetPrices(marketId, runner, new[] { new PriceSize(3.0, 4) }, lay);
             Bet(true, 3.0, 10, 2.5, 3.5);
-            Seen(Placed("BACK", 3.0), 4);
+            var entry = Placed("BACK", 3.0);
+            Seen(entry, 4);
 
-            AssertEnded(null);
+            Assert.Empty(ended);
             Assert.Single(Alice());
+
+            Bob("LAY", 3.0, 6);
+
+            Assert.Equal(12, Placed("LAY", 2.5).Size);
+            Assert.Equal(30 / 3.5, Stop().Amount, 6);
+            Assert.Empty(ended);
         }
 
         [Fact]

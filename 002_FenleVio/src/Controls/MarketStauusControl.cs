@@ -631,9 +631,9 @@ namespace FenleVio.Controls
                 List<BetFairClip> newClips = new List<BetFairClip>();
                 foreach (String clipLine in clipLines)
                 {
-                    // Skips empty pieces and the array declaration, leaving only clip constructor
-                    // calls.
-                    if (clipLine == null || clipLine.Length == 0 || clipLine.StartsWith("var clipsArray"))
+                    // Skips empty or blank pieces (such as the line break after the last ";") and
+                    // the array declaration, leaving only clip constructor calls.
+                    if (String.IsNullOrWhiteSpace(clipLine) || clipLine.TrimStart().StartsWith("var clipsArray"))
                         continue;
                     // Split removed every ";", so it is put back here so that the ");" search in
                     // the next line can find the end of the clip arguments.
@@ -641,9 +641,9 @@ namespace FenleVio.Controls
                     // Removing first and taking the substring second keeps the text between "=new
                     // clip(" (10 characters) and the character before ");". That character is
                     // dropped, along with the ");". For a piece such as x=new clip('a','b'); this
-                    // leaves 'a','b. If a piece has no ");", IndexOf returns -1 and Remove(-2)
-                    // throws. The catch below then abandons the whole download, and the shared
-                    // list keeps its previous contents.
+                    // leaves 'a','b. If any other piece has no ");", IndexOf returns -1 and
+                    // Remove(-2) throws. The catch below then abandons the whole download, and the
+                    // shared list keeps its previous contents.
                     BetFairClip clip = new BetFairClip(line.Remove(line.IndexOf(");") - 1).Substring(line.IndexOf("=new clip(") + 10));
                     if (clip.providerId != "7")
                         newClips.Add(clip);

@@ -81,8 +81,9 @@ namespace FenleVio.Controls.OCO
                 BetDisplayLine.BDL_List matchedBets = new BetDisplayLine.BDL_List( market.selectionDisplayManager );
                 market.GetMatchedBetDisplayItems(matchedBets, true, this.selection);
 
-                // 1 means the entry is still unmatched, 2 means exit and stop were just placed, 3
-                // means released. In all of these the exit is not checked on this pass.
+                // 1 means the entry is still unmatched or partly matched, 2 means exit and stop
+                // were just placed, 3 means released. In all of these the exit is not checked on
+                // this pass.
                 int entryMatchResult = EntryBetFullyMatched( unmatchedBets, matchedBets );
                 if ( entryMatchResult == 2 || entryMatchResult == 3 || entryMatchResult == 1 )
                     return;
@@ -112,8 +113,8 @@ namespace FenleVio.Controls.OCO
 
         /// <summary>
         /// Returns 0 when the entry has already been handled (placedBet is null), 1 when it is
-        /// unmatched, 2 when it is fully matched, and 3 when it is released. A partially matched
-        /// entry is released.
+        /// unmatched or partially matched, 2 when it is fully matched, and 3 when it is released. A
+        /// partially matched entry is kept until the rest is matched; a refused one is released.
         /// </summary>
         int EntryBetFullyMatched(List<Bet> unmatchedBets, BetDisplayLine.BDL_List matchedBets)
         {
@@ -142,6 +143,10 @@ namespace FenleVio.Controls.OCO
                 // Both legs use the type opposite to the entry, so they close the position.
                 this.PlaceConditionalBet(exitBetType);
                 return 2; // Entry has been confirmed
+            }
+            else if (placedBet.Live)
+            {
+                return 1;
             }
             else
             {
@@ -244,11 +249,14 @@ namespace FenleVio.Controls.OCO
             Market.MarketClosed.EventHandlers -= new VoidEventWithParam<Market>.DataChangedDelegate<Market>(OnMarketBetsChanged);
             FenleVio.Controls.PendingBets.StopEntry.ConditionalBet.ConditionalBetCancelled.EventHandlers -= new VoidEventWithParam<Controls.PendingBets.StopEntry.ConditionalBet>.DataChangedDelegate<Controls.PendingBets.StopEntry.ConditionalBet>(OnConditionalBetCancelled);
 
-            if (this.selection != null && this.exitBet != null)
+            if (this.selection != null && this.exitBet != null && this.exitBet.Live)
             {
-                // The cancellation goes by exit price on the selection, so any other unmatched
-                // bets at that price are caught as well.
-                this.selection.BetManager.CancelBets(this.exitOddsPrice, false, true);
+                // Only the exit itself is cancelled, by its id, so other unmatched bets at that
+                // price stay; an exit still being placed is cancelled once the exchange takes it.
+                if (this.exitBet.Confirmed)
+                    this.selection.Market.Cancel(new[] { this.exitBet.BetId });
+                else
+                    this.exitBet.CancelWhenPlaced = true;
             }
 
             if (this.stopBet != null)
