@@ -29,6 +29,7 @@ namespace FenleVio
             {
                 e.Graphics.DrawString(TranslationManager.Translate("Login Form", this.Items[e.Index].ToString().Replace('_',' ')), Font, brush, (RectangleF)new Rectangle(e.Bounds.Left, e.Bounds.Top, e.Bounds.Width, e.Bounds.Height), format);
             }
+            format.Dispose();
 
             base.OnDrawItem(e);
         }

@@ -223,15 +223,11 @@ namespace FenleVio.Controls
             protected abstract InfoControlDisplayOptions NewOptions { get; }
 
             /// <summary>
-            /// DisplayOptions is reassigned after the chained constructor has already built the
-            /// form and the container with the loaded options. Those objects keep the earlier
-            /// instance.
+            /// Uses the saved display options.
             /// </summary>
-            protected InfoControl(LayoutManager layout_manager, MainInfoPanel mainPanel, InfoControlDisplayOptions displayOptions)
-                : this(layout_manager, mainPanel)
+            protected InfoControl(LayoutManager layout_manager, MainInfoPanel mainPanel)
+                : this(layout_manager, mainPanel, null)
             {
-
-                DisplayOptions = displayOptions;
             }
 
             /// <summary>
@@ -239,9 +235,10 @@ namespace FenleVio.Controls
             /// container, which both read them. The container must exist before it is added to the
             /// shared panel. The menu item is added before this control registers in the
             /// LayoutManager lists, and their keys are the current counts, so the first control
-            /// created gets key 0.
+            /// created gets key 0. Given display options take the place of the saved ones, so the
+            /// form and the container are built from the same instance.
             /// </summary>
-            protected InfoControl(LayoutManager layout_manager, MainInfoPanel mainPanel)
+            protected InfoControl(LayoutManager layout_manager, MainInfoPanel mainPanel, InfoControlDisplayOptions displayOptions)
             {
                 AllowDrop = true;
                 Options.ApplicationOptionsManager.ApplicationOptions.Layout.OnChanged.EventHandlers += OnLayoutChanged;
@@ -250,7 +247,7 @@ namespace FenleVio.Controls
                 // Saved options replace the defaults from NewOptions. Subclasses build NewOptions
                 // from their own state, which is not yet initialised when this base constructor
                 // runs.
-                DisplayOptions = ObjectOptions<FenleVio.Forms.Floating_Controls.FloatingForm.FloatingControlOptions>.LoadCoreOptions(NewOptions) as InfoControlDisplayOptions;
+                DisplayOptions = displayOptions ?? ObjectOptions<FenleVio.Forms.Floating_Controls.FloatingForm.FloatingControlOptions>.LoadCoreOptions(NewOptions) as InfoControlDisplayOptions;
 
                 FloatingForm = new FenleVio.Forms.Floating_Controls.FloatingInfoControlForm(this, DisplayOptions);
 
@@ -667,6 +664,8 @@ namespace FenleVio.Controls
                 }
                 catch (Exception Exception)
                 {
+                    // Cleared here too, or every later Refresh would return at once.
+                    isRefreshing = false;
                     ErrorManager.LogException(this, "Refresh()", Exception);
                 }
             }

@@ -65,7 +65,8 @@ namespace FenleVio.Controls
             LastErrorLabel = new DBLabel();
 
             // The timer is static and shared by every instance. Each constructor adds its own Tick
-            // handlers, so each control runs SetData four times a second.
+            // handlers, so each control runs SetData four times a second until Dispose removes
+            // them.
             ClockTimer.Interval = 250;
             ClockTimer.Start();
 
@@ -161,6 +162,22 @@ namespace FenleVio.Controls
             APIErrorHandler.EventHandlers += new VoidEventWithParam<string>.DataChangedDelegate<string>(OnAPIErrorHandler);
 
             DisplayOptions.ErrorDisplay.OnChanged.EventHandlers += new VoidEvent.VoidDelegate(this.DoLayout);
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            // The timer and the events are static, so a disposed panel leaves them.
+            if (disposing)
+            {
+                Market.PricesChanged.EventHandlers -= new VoidEventWithParam<Market>.DataChangedDelegate<Market>(OnMarketDataUpdated);
+                BetfairAPITask.RecursiveTask.SuspendRefresh.OnChanged.EventHandlers -= new VoidEvent.VoidDelegate(this.Refresh);
+                Market.TurnedInplay.EventHandlers -= new VoidEventWithParam<Market>.DataChangedDelegate<Market>(this.doInPlayLayout);
+                ClockTimer.Tick -= new EventHandler(this.ClockTimer_Tick);
+                ClockTimer.Tick -= new EventHandler(this.retrieveBetFairClips);
+                APIErrorHandler.EventHandlers -= new VoidEventWithParam<string>.DataChangedDelegate<string>(OnAPIErrorHandler);
+                DisplayOptions.ErrorDisplay.OnChanged.EventHandlers -= new VoidEvent.VoidDelegate(this.DoLayout);
+            }
+            base.Dispose(disposing);
         }
 
         public override string HeaderMainText

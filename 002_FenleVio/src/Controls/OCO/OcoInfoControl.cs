@@ -62,9 +62,20 @@ namespace FenleVio.Controls.OCO
             // before the click handler is attached.
             entities = new List<OcoEntity>();
 
-            // A static event: every instance of this control creates an entity on any click.
+            // A static event: every instance of this control creates an entity on any click, until
+            // Dispose detaches it.
             OcoControl.BetButtonClicked.EventHandlers += new VoidEvent.VoidDelegate(BetButtonClicked);
             OcoEntity.RemoveOcoEntity.EventHandlers += new VoidEventWithParam<OcoEntity>.DataChangedDelegate<OcoEntity>(RemoveOcoEntity);
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                OcoControl.BetButtonClicked.EventHandlers -= new VoidEvent.VoidDelegate(BetButtonClicked);
+                OcoEntity.RemoveOcoEntity.EventHandlers -= new VoidEventWithParam<OcoEntity>.DataChangedDelegate<OcoEntity>(RemoveOcoEntity);
+            }
+            base.Dispose(disposing);
         }
 
         public override string HeaderMainText
