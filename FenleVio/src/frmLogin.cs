@@ -339,7 +339,7 @@ namespace FenleVio
                     if (sessionId != null && sessionId.Length > 0 && BetfairAPI.ApiNg_Proxy.WebClientDelegate.SSOID == null)
                     {
                         BetfairAPI.ApiNg_Proxy.WebClientDelegate.SSOID = sessionId;
-                        BetfairAPI.TaskBase.SportsGlobalTask<object>.AbsRef = sessionId;
+                        BetfairAPI.TaskBase.SportsGlobalTask<object>.BetfairSessionToken = sessionId;
                         StatusLabel.ForeColor = Color.LimeGreen;
                         // In a Label, "&&" shows as a single '&'.
                         StatusLabel.Text = TranslationManager.Translate("Login Form", "Please Wait.  Loading Application && Data.");

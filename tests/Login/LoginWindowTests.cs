@@ -251,7 +251,7 @@ namespace FenleVio.Tests.Login
                 finally
                 {
                     Ui.Run(() => form.ClearBrowserDataAsync());
-                    SportsGlobalTask<object>.AbsRef = before[0];
+                    SportsGlobalTask<object>.BetfairSessionToken = before[0];
                     SportsGlobalTask<object>.UserName = before[1];
                     SportsGlobalTask<object>.VendorClientId = before[2];
                 }

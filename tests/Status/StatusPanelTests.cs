@@ -142,7 +142,7 @@ namespace FenleVio.Tests.Status
             Assert.Equal("True Stopped|White|Red", RecursiveTask.SuspendRefresh.Value + " " + S("StatusLabel"));
             Server.SetPrices(m.MarketId, 9001, new[] { 2.0 }, new[] { 2.02 });
             Ui.Pump(1500);
-            Assert.Equal("0 87.5%", API_Thread_Manager.LastSecondWegihtedCalls + " " + L("BookBackLabel").Text);
+            Assert.Equal("0 87.5%", API_Thread_Manager.LastSecondWeightedCalls + " " + L("BookBackLabel").Text);
             Fire(L("StatusLabel"), "OnDoubleClick");
             Assert.False(RecursiveTask.SuspendRefresh.Value);
             Assert.True(Ui.WaitFor(() => L("BookBackLabel").Text == "104.2%"));
@@ -175,14 +175,14 @@ namespace FenleVio.Tests.Status
         {
             Show();
             int a = 0, b = 0, rps = 0;
-            Ui.Run(() => { a = API_Thread_Manager.LastSecondWegihtedCalls; ctl.OnMarketDataUpdated(null); rps = int.Parse(L("RPSLabel").Text); b = API_Thread_Manager.LastSecondWegihtedCalls; });
+            Ui.Run(() => { a = API_Thread_Manager.LastSecondWeightedCalls; ctl.OnMarketDataUpdated(null); rps = int.Parse(L("RPSLabel").Text); b = API_Thread_Manager.LastSecondWeightedCalls; });
             Assert.True(a > 0);
             Assert.InRange(rps, Math.Min(a, b) - 1, Math.Max(a, b) + 1);
             RecursiveTask.SuspendRefresh.Value = true;
             Ui.Pump(600);
             Update();
-            Assert.True(HistoryQueue.LastCopletedTaskTime > 0);
-            Assert.Equal(HistoryQueue.LastCopletedTaskTime + "|Black|LightGreen", S("APIDelayLabel"));
+            Assert.True(HistoryQueue.LastCompletedTaskTime > 0);
+            Assert.Equal(HistoryQueue.LastCompletedTaskTime + "|Black|LightGreen", S("APIDelayLabel"));
         }
 
         [Fact]

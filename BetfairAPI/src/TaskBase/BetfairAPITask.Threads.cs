@@ -63,7 +63,7 @@ namespace BetfairAPI.TaskBase
             /// <summary>
             /// How long, in ms, the last completed task took from queueing to its answer.
             /// </summary>
-            public static int LastCopletedTaskTime { get; private set; }
+            public static int LastCompletedTaskTime { get; private set; }
 
             internal static void Waiting(BetfairAPITask task)
             {
@@ -76,7 +76,7 @@ namespace BetfairAPI.TaskBase
             {
                 lock (waiting)
                     waiting.Remove(task);
-                LastCopletedTaskTime = (int)(DateTime.Now - task.queuedAt).TotalMilliseconds;
+                LastCompletedTaskTime = (int)(DateTime.Now - task.queuedAt).TotalMilliseconds;
             }
         }
 
@@ -108,7 +108,7 @@ namespace BetfairAPI.TaskBase
                 };
             }
 
-            public static int LastSecondWegihtedCalls
+            public static int LastSecondWeightedCalls
             {
                 get
                 {
@@ -148,7 +148,7 @@ namespace BetfairAPI.TaskBase
                             Monitor.Wait(queue);
                         task = queue.Dequeue();
                     }
-                    while (LastSecondWegihtedCalls + task.Weight > MaxWeightedCallsPerSecond && LastSecondWegihtedCalls > 0)
+                    while (LastSecondWeightedCalls + task.Weight > MaxWeightedCallsPerSecond && LastSecondWeightedCalls > 0)
                         Thread.Sleep(20);
                     lock (calls)
                         calls.Add(new KeyValuePair<DateTime, int>(DateTime.Now, task.Weight));

@@ -67,7 +67,7 @@ namespace BetfairAPI.TaskBase
         /// <summary>
         /// Sets only the Betfair session token; no credentials or login time are stored.
         /// </summary>
-        public static string AbsRef
+        public static string BetfairSessionToken
         {
             set
             {

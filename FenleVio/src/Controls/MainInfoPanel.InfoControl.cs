@@ -1082,7 +1082,7 @@ namespace FenleVio.Controls
                     true));
             }
 
-            DB_To_XML_Converter.VersionsData qwee = FenleVio.Options.ApplicationOptionsManager.versionsFile.versionsTable.FindById("LiveScores");
+            DB_To_XML_Converter.VersionsData liveScoresVersion = FenleVio.Options.ApplicationOptionsManager.versionsFile.versionsTable.FindById("LiveScores");
 
             if ((int)BetfairAPITask.BetdaqFlag.Value == (int)BetfairAPITask.ProductExchange.Betfair)
             {
@@ -1090,7 +1090,7 @@ namespace FenleVio.Controls
                                                           Options.ApplicationOptionsManager.FloatingVideoOptions.HideMe,
                                                           TranslationManager.Translate("Main Info Bar Menu", "Betfair Live Video"),
                                                           "136", "136", true));
-                if (frmMain.AdminUser || (qwee != null && qwee.Version == 1))
+                if (frmMain.AdminUser || (liveScoresVersion != null && liveScoresVersion.Version == 1))
                 {
 
                     FloatingHeadToHead = new FenleVio.Controls.HeadToHead.FloatingHeadToHead(FenleVio.Options.ApplicationOptionsManager.FloatingHeadToHeadOptions);
@@ -1357,16 +1357,16 @@ namespace FenleVio.Controls
             }
             else if (ForumNameDisplay.Length > 0 && FenleVio.Options.ApplicationOptionsManager.ApplicationOptions.CaptionDisplay.Value == FenleVio.Options.ApplicationOptions.CaptionDisplayEnum.Forum_Name)
             {
-                string ExtraString1 = "";
+                string expiryText = "";
                 if (ExpiryDate.Length > 0)
-                    ExtraString1 = " - " + ExpiryDate;
+                    expiryText = " - " + ExpiryDate;
                 else
-                    ExtraString1 = ExpiryDate;
+                    expiryText = ExpiryDate;
 
-                DB_To_XML_Converter.VersionsData qwee = FenleVio.Options.ApplicationOptionsManager.versionsFile.versionsTable.FindById("Terms");
-                if (qwee != null && qwee.Version == 1)
+                DB_To_XML_Converter.VersionsData termsVersion = FenleVio.Options.ApplicationOptionsManager.versionsFile.versionsTable.FindById("Terms");
+                if (termsVersion != null && termsVersion.Version == 1)
                 {
-                    return ForumNameDisplay + ExtraString1;
+                    return ForumNameDisplay + expiryText;
                 }
                 else
                 {

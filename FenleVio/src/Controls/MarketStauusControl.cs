@@ -231,7 +231,7 @@ namespace FenleVio.Controls
         protected override void SetData()
         {
             BetfairAPITask.HistoryQueue.SetLogProperties(this.DisplayOptions.ErrorThreshold.Value);
-            RPSLabel.Text = BetfairAPITask.API_Thread_Manager.LastSecondWegihtedCalls.ToString();
+            RPSLabel.Text = BetfairAPITask.API_Thread_Manager.LastSecondWeightedCalls.ToString();
             if (BetfairAPITask.BetdaqFlag.Value == BetfairAPITask.ProductExchange.Betdaq && BetfairAPI.Betdaq.Proxy.BetdaqService.Instance.IsBlacklisted)
             {
                 RPSLabel.BackColor = Color.Black;
@@ -275,7 +275,7 @@ namespace FenleVio.Controls
                 }
                 else
                 {
-                    APIDelayLabel.Text = BetfairAPITask.HistoryQueue.LastCopletedTaskTime.ToString();
+                    APIDelayLabel.Text = BetfairAPITask.HistoryQueue.LastCompletedTaskTime.ToString();
                     APIDelayLabel.BackColor = Color.LightGreen;
                 }
 

@@ -286,7 +286,7 @@ namespace FenleVio.Controls.OCO
                     return;
 
                 // The exit stake comes from the exit odds, clamped to the market's odds range.
-                double exitStake = this.ExitPrice(exitOddsPrice);
+                double exitStake = this.ExitStake(exitOddsPrice);
 
                 exitBet = Ladder.SubmitBet(exitOddsPrice, exitStake, betType, false, false, hedging, selection,
                     BetfairAPIImplementations.PlaceBetSource.OCO_EXIT_BET);
@@ -306,7 +306,7 @@ namespace FenleVio.Controls.OCO
 
                 // The stop stake comes from the stop price, so a hedged stop is sized to square
                 // the position at that price.
-                double exitStake = this.ExitPrice(stopPrice);
+                double exitStake = this.ExitStake(stopPrice);
 
                 Controls.PendingBets.PendingBetTypeEnum conditionType = Controls.PendingBets.PendingBetTypeEnum.GREATER_THAN_OR_EQUAL_CONDITION;
 
@@ -333,10 +333,10 @@ namespace FenleVio.Controls.OCO
         }
 
         /// <summary>
-        /// Returns a stake, not a price. When hedging, it is stake × entry odds ÷ clamped exit
+        /// The stake of a bet at exitPrice. When hedging, it is stake × entry odds ÷ clamped exit
         /// odds; for example, 10 at 3.0 exiting at 2.5 gives 12.
         /// </summary>
-        double ExitPrice(double exitPrice)
+        double ExitStake(double exitPrice)
         {
             // The clamping keeps the divisor within the market's valid odds.
             if ( exitPrice > selection.Market.OddsManager.HighestOdds )
