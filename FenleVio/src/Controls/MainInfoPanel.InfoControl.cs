@@ -717,11 +717,11 @@ namespace FenleVio.Controls
             {
                 if (drgevent.Data.GetDataPresent("FenleVio.Controls.SubControlHeader"))
                 {
-                    var tree = drgevent.Data.GetData("FenleVio.Controls.SubControlHeader") as SubControlHeader;
-                    if (tree.Panel is InfoControl)
+                    var header = drgevent.Data.GetData("FenleVio.Controls.SubControlHeader") as SubControlHeader;
+                    if (header.Panel is InfoControl)
                     {
                         DragDropChange.TriggerEvent(false);
-                        var info_control = tree.Panel;
+                        var info_control = header.Panel;
 
                         if (info_control != null && info_control != this)
                         {
@@ -810,11 +810,11 @@ namespace FenleVio.Controls
             {
                 if (drgevent.Data.GetDataPresent("FenleVio.Controls.SubControlHeader"))
                 {
-                    var tree = drgevent.Data.GetData("FenleVio.Controls.SubControlHeader") as SubControlHeader;
-                    if (tree.Panel is InfoControl)
+                    var header = drgevent.Data.GetData("FenleVio.Controls.SubControlHeader") as SubControlHeader;
+                    if (header.Panel is InfoControl)
                     {
                         InfoControl.DragDropChange.TriggerEvent(false);
-                        var info_control = tree.Panel;
+                        var info_control = header.Panel;
                         LayoutManager.MarketControls.MoveToBottom(info_control as InfoControl);
                         MainInfoPanel.Instance.Refresh(); 
 
