@@ -186,7 +186,7 @@ namespace FenleVio
         }
 
         public frmLogin()
-            : this((string)null, (string)null, (string)null)
+            : this(null, null, null)
         {
         }
 
@@ -211,20 +211,14 @@ namespace FenleVio
             }
             StartPosition = FormStartPosition.Manual;
             InitializeComponent();
-            OpenHelpFile.EventHandlers = (VoidEventWithParam<HelpLocater>.DataChangedDelegate<HelpLocater>)Delegate.Combine(OpenHelpFile.EventHandlers, new VoidEventWithParam<HelpLocater>.DataChangedDelegate<HelpLocater>(OnOpenHelpFile));
+            OpenHelpFile.EventHandlers += OnOpenHelpFile;
             // The form is not shown yet, so LanguageComboBox.Visible reads false and the saved
             // language is not replaced. Only the captions are translated. The combo also has no
             // items until the loop at the end of this constructor.
             LanguageComboBox_SelectedIndexChanged(null, null);
-            foreach (XMLROW row in LinksCategories.Rows)
+            foreach (LinksCategoriesData category in LinksCategories.Rows)
             {
-                LinksCategoriesData category = (LinksCategoriesData)(object)row;
-                CategorySelector.Items.Add((object)category.Category);
-            }
-            foreach (XMLROW row2 in Links.Rows)
-            {
-                HelpAndUsefulLinksData links = (HelpAndUsefulLinksData)(object)row2;
-                bool loginDefault = links.LoginDefault;
+                CategorySelector.Items.Add(category.Category);
             }
             // Default splash page. A page for the exchange and language from the versions file
             // replaces it, and any error there keeps the default.
@@ -279,10 +273,9 @@ namespace FenleVio
             OperationModeCombo.SelectedItem = FenleVio.Options.ApplicationOptionsManager.ApplicationOptions.OperationMode.Value;
             NationalityCombo.SelectedItem = FenleVio.Options.ApplicationOptionsManager.ApplicationOptions.Nationality.Value;
 
-            foreach (XMLROW row3 in FenleVio.Options.ApplicationOptionsManager.TranslationFile.LanguageTable.Rows)
+            foreach (LanguageData row in FenleVio.Options.ApplicationOptionsManager.TranslationFile.LanguageTable.Rows)
             {
-                LanguageData row = (LanguageData)(object)row3;
-                LanguageComboBox.Items.Add((object)row);
+                LanguageComboBox.Items.Add(row);
             }
         }
 
@@ -300,14 +293,14 @@ namespace FenleVio
         {
             try
             {
-                if (BetfairAPI.TaskBase.BetfairAPITask.BetdaqFlag.Value != 0 && frmMain.LoggedIn == true)
+                if (BetfairAPI.TaskBase.BetfairAPITask.BetdaqFlag.Value != BetfairAPI.TaskBase.BetfairAPITask.ProductExchange.Betfair && frmMain.LoggedIn == true)
                 {
                     if (CategorySelector.SelectedItem.ToString() == "Control Help" || CategorySelector.SelectedItem.ToString() == "Getting Started")
                     {
                         replaceBetfairWithBetdaq();
                     }
                 }
-                else if (InteractiveLogin && BetfairAPI.TaskBase.BetfairAPITask.BetdaqFlag.Value == 0 && frmMain.LoggedIn == false)
+                else if (InteractiveLogin && BetfairAPI.TaskBase.BetfairAPITask.BetdaqFlag.Value == BetfairAPI.TaskBase.BetfairAPITask.ProductExchange.Betfair && frmMain.LoggedIn == false)
                 {
                     // The web login never goes through SportsGlobalTask.Login, so the user name
                     // and app key that call would record are set here before LoginProcessorCommand
@@ -558,7 +551,7 @@ namespace FenleVio
             panel2.Controls.Add(OperationModeLabel);
             panel2.Controls.Add(LanguageComboBox);
             panel2.Controls.Add(LanguageLabel);
-            if (BetfairAPI.TaskBase.BetfairAPITask.BetdaqFlag.Value == 0)
+            if (BetfairAPI.TaskBase.BetfairAPITask.BetdaqFlag.Value == BetfairAPI.TaskBase.BetfairAPITask.ProductExchange.Betfair)
             {
                 panel2.Controls.Add(NationalityCombo);
                 panel2.Controls.Add(NationalityLabel);
@@ -566,7 +559,7 @@ namespace FenleVio
             panel2.Dock = DockStyle.Top;
             panel2.Location = new System.Drawing.Point(0, 0);
             panel2.Name = "panel1";
-            panel2.Size = new Size(1137, BetfairAPI.TaskBase.BetfairAPITask.BetdaqFlag.Value == 0 ? 54 : 27);
+            panel2.Size = new Size(1137, BetfairAPI.TaskBase.BetfairAPITask.BetdaqFlag.Value == BetfairAPI.TaskBase.BetfairAPITask.ProductExchange.Betfair ? 54 : 27);
             panel2.TabIndex = 12;
             // 
             // OperationModeCombo
@@ -707,7 +700,7 @@ namespace FenleVio
         /// </summary>
         private void Panel1_MouseClick(object sender, MouseEventArgs e)
         {
-            if ((Control.ModifierKeys & Keys.Shift) == Keys.Shift && BetfairAPI.TaskBase.BetfairAPITask.BetdaqFlag.Value == 0 && e.Button == MouseButtons.Right)
+            if ((Control.ModifierKeys & Keys.Shift) == Keys.Shift && BetfairAPI.TaskBase.BetfairAPITask.BetdaqFlag.Value == BetfairAPI.TaskBase.BetfairAPITask.ProductExchange.Betfair && e.Button == MouseButtons.Right)
             {
                 var result = MessageBox.Show("Use Betfair IdentitySSO login page", "Betfair login page", MessageBoxButtons.YesNo);
                 if (result == DialogResult.Yes)
@@ -757,7 +750,7 @@ namespace FenleVio
         protected override void OnMouseDown(MouseEventArgs e)
         {
             DLL_Import.User32.ReleaseCapture();
-            DLL_Import.User32.SendMessage(Handle, 161u, new IntPtr(2), new IntPtr(0));
+            DLL_Import.User32.SendMessage(Handle, 161u, new IntPtr(2), IntPtr.Zero);
         }
 
         /// <summary>
@@ -828,7 +821,7 @@ namespace FenleVio
         {
             try
             {
-                if (BetfairAPI.TaskBase.BetfairAPITask.BetdaqFlag.Value == 0)
+                if (BetfairAPI.TaskBase.BetfairAPITask.BetdaqFlag.Value == BetfairAPI.TaskBase.BetfairAPITask.ProductExchange.Betfair)
                 {
                     SupportSettings.UploadSupportSettings(VendorCustom, ExchangeID);
                 }
@@ -852,17 +845,16 @@ namespace FenleVio
                 return;
             }
             LinkSelector.Items.Clear();
-            foreach (XMLROW row in Links.Rows)
+            foreach (HelpAndUsefulLinksData row in Links.Rows)
             {
-                HelpAndUsefulLinksData row2 = (HelpAndUsefulLinksData)(object)row;
-                if (!(row2.Category == (string)CategorySelector.SelectedItem))
+                if (!(row.Category == (string)CategorySelector.SelectedItem))
                 {
                     continue;
                 }
                 
-                if (BetfairAPI.TaskBase.BetfairAPITask.BetdaqFlag.Value == 0 || (string)CategorySelector.SelectedItem != "Control Help" || (row2.Name != "Betfair Video" && row2.Name != "Unmatched SP Bets" && row2.Name != "Projected SP" && row2.Name != "Place SP Bets" && row2.Name != "Horses Live Info" && row2.Name != "Horses Quick Results"))
+                if (BetfairAPI.TaskBase.BetfairAPITask.BetdaqFlag.Value == BetfairAPI.TaskBase.BetfairAPITask.ProductExchange.Betfair || (string)CategorySelector.SelectedItem != "Control Help" || (row.Name != "Betfair Video" && row.Name != "Unmatched SP Bets" && row.Name != "Projected SP" && row.Name != "Place SP Bets" && row.Name != "Horses Live Info" && row.Name != "Horses Quick Results"))
                 {
-                    LinkSelector.Items.Add((object)row2.Name);
+                    LinkSelector.Items.Add(row.Name);
                 }
             }
             if (NavigateFirst)
@@ -883,20 +875,19 @@ namespace FenleVio
         {
             try
             {
-                foreach (XMLROW row in Links.Rows)
+                foreach (HelpAndUsefulLinksData row in Links.Rows)
                 {
-                    HelpAndUsefulLinksData row2 = (HelpAndUsefulLinksData)(object)row;
-                    if (row2.Category == (string)CategorySelector.SelectedItem && row2.Name == (string)LinkSelector.SelectedItem)
+                    if (row.Category == (string)CategorySelector.SelectedItem && row.Name == (string)LinkSelector.SelectedItem)
                     {
-                        if (row2.Link.Substring(0, 4).ToLower() == "http")
+                        if (row.Link.Substring(0, 4).ToLower() == "http")
                         {
-                            if (row2.Link == "https://" || row2.Link == "http://")
+                            if (row.Link == "https://" || row.Link == "http://")
                             {
                                 WebView2.CoreWebView2.Navigate("about:blank");
                             }
                             else
                             {
-                                WebView2.Source = new Uri(row2.Link);
+                                WebView2.Source = new Uri(row.Link);
                             }
                         }
                         else
@@ -924,12 +915,11 @@ namespace FenleVio
         /// </summary>
         private static string HelpFileLink(HelpAndUsefulLinksData LinksRow)
         {
-            foreach (XMLROW row in ApplicationOptionsManager.BulkFile.TextReplacementTable.Rows)
+            foreach (TextReplacementData row in ApplicationOptionsManager.BulkFile.TextReplacementTable.Rows)
             {
-                TextReplacementData row2 = (TextReplacementData)(object)row;
-                if (row2.Category == "UserManual" && row2.Type == ApplicationOptionsManager.ApplicationOptions.Language && row2.OriginalText == LinksRow.Link)
+                if (row.Category == "UserManual" && row.Type == ApplicationOptionsManager.ApplicationOptions.Language && row.OriginalText == LinksRow.Link)
                 {
-                    return AppDomain.CurrentDomain.BaseDirectory + row2.ReplacementText;
+                    return AppDomain.CurrentDomain.BaseDirectory + row.ReplacementText;
                 }
             }
             return AppDomain.CurrentDomain.BaseDirectory + LinksRow.Link;
@@ -1096,7 +1086,7 @@ namespace FenleVio
             {
                 return;
             }
-            string o = TranslationManager.Translate("Useful Links Category", CategorySelector.Items[e.Index] as string);
+            string text = TranslationManager.Translate("Useful Links Category", CategorySelector.Items[e.Index] as string);
             if ((e.State & DrawItemState.Selected) == DrawItemState.Selected)
             {
                 using (Brush brush = new SolidBrush(System.Drawing.Color.White))
@@ -1104,7 +1094,7 @@ namespace FenleVio
                     using (Brush brush2 = new SolidBrush(System.Drawing.Color.DarkBlue))
                     {
                         e.Graphics.FillRectangle(brush2, e.Bounds);
-                        e.Graphics.DrawString(o, CategorySelector.Font, brush, (float)e.Bounds.Left, (float)e.Bounds.Top);
+                        e.Graphics.DrawString(text, CategorySelector.Font, brush, e.Bounds.Left, e.Bounds.Top);
                         return;
                     }
                 }
@@ -1114,7 +1104,7 @@ namespace FenleVio
                 using (Brush brush4 = new SolidBrush(System.Drawing.Color.Black))
                 {
                     e.Graphics.FillRectangle(brush3, e.Bounds);
-                    e.Graphics.DrawString(o, CategorySelector.Font, brush4, (float)e.Bounds.Left, (float)e.Bounds.Top);
+                    e.Graphics.DrawString(text, CategorySelector.Font, brush4, e.Bounds.Left, e.Bounds.Top);
                 }
             }
         }
@@ -1125,7 +1115,7 @@ namespace FenleVio
             {
                 return;
             }
-            string @string = TranslationManager.Translate("User Manual Name", LinkSelector.Items[e.Index] as string);
+            string text = TranslationManager.Translate("User Manual Name", LinkSelector.Items[e.Index] as string);
             if ((e.State & DrawItemState.Selected) == DrawItemState.Selected)
             {
                 using (Brush brush = new SolidBrush(System.Drawing.Color.White))
@@ -1133,7 +1123,7 @@ namespace FenleVio
                     using (Brush brush2 = new SolidBrush(System.Drawing.Color.DarkBlue))
                     {
                         e.Graphics.FillRectangle(brush2, e.Bounds);
-                        e.Graphics.DrawString(@string, LinkSelector.Font, brush, (float)e.Bounds.Left, (float)e.Bounds.Top);
+                        e.Graphics.DrawString(text, LinkSelector.Font, brush, e.Bounds.Left, e.Bounds.Top);
                         return;
                     }
                 }
@@ -1143,7 +1133,7 @@ namespace FenleVio
                 using (Brush brush4 = new SolidBrush(System.Drawing.Color.Black))
                 {
                     e.Graphics.FillRectangle(brush3, e.Bounds);
-                    e.Graphics.DrawString(@string, LinkSelector.Font, brush4, (float)e.Bounds.Left, (float)e.Bounds.Top);
+                    e.Graphics.DrawString(text, LinkSelector.Font, brush4, e.Bounds.Left, e.Bounds.Top);
                 }
             }
         }
@@ -1155,7 +1145,7 @@ namespace FenleVio
         private void LoginCode()
         {
             BetfairAPI.Betdaq.Proxy.Tasks.LoginTask.VIP = FenleVio.Options.ApplicationOptionsManager.APICallOptions.SpecialBus;
-            if (BetfairAPI.TaskBase.BetfairAPITask.BetdaqFlag.Value != 0)
+            if (BetfairAPI.TaskBase.BetfairAPITask.BetdaqFlag.Value != BetfairAPI.TaskBase.BetfairAPITask.ProductExchange.Betfair)
             {
                 BetfairAPI.TaskBase.BetfairAPITask.TrainingMode.Value=false;
             }   
@@ -1193,7 +1183,7 @@ namespace FenleVio
                 // loginResp is still null, and the first operand short-circuits so it is never
                 // read. The return keeps the login button disabled, and
                 // CheckBetfairLoginPageForSessionId finishes the login from the page's cookie.
-                if (IdentitySsoOverride || ((BetfairAPI.TaskBase.BetfairAPITask.BetdaqFlag.Value == 0) && loginResp.ngErrorCode == "LOGIN_RESTRICTED" && BetfairAPI.ApiNg_Proxy.WebClientDelegate.SSOID == null))
+                if (IdentitySsoOverride || ((BetfairAPI.TaskBase.BetfairAPITask.BetdaqFlag.Value == BetfairAPI.TaskBase.BetfairAPITask.ProductExchange.Betfair) && loginResp.ngErrorCode == "LOGIN_RESTRICTED" && BetfairAPI.ApiNg_Proxy.WebClientDelegate.SSOID == null))
                 {
                     panel1.Visible = false;
                     panel2.Visible = false;
@@ -1210,7 +1200,7 @@ namespace FenleVio
                     StatusLabel.Text = TranslationManager.Translate("Login Form", "Login Error");
                     StatusLabel.ForeColor = System.Drawing.Color.Red;
                     string minorError = (loginResp.minorErrorCode == null) ? "" : ("\r\nMinor Error Code: " + loginResp.minorErrorCode.Replace("_", " "));
-                    if (BetfairAPI.TaskBase.BetfairAPITask.BetdaqFlag.Value == 0 && loginResp.ngErrorCode!=null)
+                    if (BetfairAPI.TaskBase.BetfairAPITask.BetdaqFlag.Value == BetfairAPI.TaskBase.BetfairAPITask.ProductExchange.Betfair && loginResp.ngErrorCode!=null)
                     {
                         minorError+= "\r\nNgErrorCode Error Code: " + loginResp.ngErrorCode;
                     }
@@ -1298,7 +1288,7 @@ namespace FenleVio
             try
             {
                 userAgent = WebView2.CoreWebView2.Settings.UserAgent;   // store it because we will want to keep updating the websocket connection using this.
-                if (BetfairAPI.TaskBase.BetfairAPITask.BetdaqFlag.Value == 0)
+                if (BetfairAPI.TaskBase.BetfairAPITask.BetdaqFlag.Value == BetfairAPI.TaskBase.BetfairAPITask.ProductExchange.Betfair)
                 {
                     CoreWebView2Cookie cookie = WebView2.CoreWebView2.CookieManager.CreateCookie("ssoid", sessionToken, ".betfair.com", "/");
                     cookie.IsHttpOnly = false;
@@ -1387,12 +1377,12 @@ namespace FenleVio
             // for Betdaq_COM, so Betdaq_UK loses it as well.
             foreach (object item in CategorySelector.Items)
             {
-                if ((item.ToString() == "Betfair Links" && BetfairAPI.TaskBase.BetfairAPITask.BetdaqFlag.Value != 0) || (item.ToString() == "Betdaq Links" && BetfairAPI.TaskBase.BetfairAPITask.BetdaqFlag.Value != BetfairAPI.TaskBase.BetfairAPITask.ProductExchange.Betdaq) || (item.ToString() == "Matchbook Links" && BetfairAPI.TaskBase.BetfairAPITask.BetdaqFlag.Value != BetfairAPI.TaskBase.BetfairAPITask.ProductExchange.Matchbook))
+                if ((item.ToString() == "Betfair Links" && BetfairAPI.TaskBase.BetfairAPITask.BetdaqFlag.Value != BetfairAPI.TaskBase.BetfairAPITask.ProductExchange.Betfair) || (item.ToString() == "Betdaq Links" && BetfairAPI.TaskBase.BetfairAPITask.BetdaqFlag.Value != BetfairAPI.TaskBase.BetfairAPITask.ProductExchange.Betdaq) || (item.ToString() == "Matchbook Links" && BetfairAPI.TaskBase.BetfairAPITask.BetdaqFlag.Value != BetfairAPI.TaskBase.BetfairAPITask.ProductExchange.Matchbook))
                 {
                     list.Add(item);
                 }
             }
-            if (BetfairAPI.TaskBase.BetfairAPITask.BetdaqFlag.Value != 0)
+            if (BetfairAPI.TaskBase.BetfairAPITask.BetdaqFlag.Value != BetfairAPI.TaskBase.BetfairAPITask.ProductExchange.Betfair)
             {
                 foreach (object item2 in CategorySelector.Items)
                 {
@@ -1411,12 +1401,11 @@ namespace FenleVio
             LinkSelector.Visible = true;
             // At least one row must have LoginDefault set, or defaultLink stays null. If several
             // rows have it set, the last one wins.
-            foreach (XMLROW row in Links.Rows)
+            foreach (HelpAndUsefulLinksData row in Links.Rows)
             {
-                HelpAndUsefulLinksData row2 = (HelpAndUsefulLinksData)(object)row;
-                if (row2.LoginDefault)
+                if (row.LoginDefault)
                 {
-                    defaultLink = row2;
+                    defaultLink = row;
                 }
             }
             // With NavigateFirst off, the category change does not jump to the first link. The
