@@ -27,7 +27,7 @@ namespace FenleVio
             e.DrawBackground();
             using (Brush brush = new SolidBrush((e.State & DrawItemState.Focus) == DrawItemState.Focus ? Color.White : Color.Black))
             {
-                e.Graphics.DrawString(TranslationManager.Translate("Login Form", this.Items[e.Index].ToString().Replace('_',' ')), Font, brush, (RectangleF)new Rectangle(e.Bounds.Left, e.Bounds.Top, e.Bounds.Width, e.Bounds.Height), format);
+                e.Graphics.DrawString(TranslationManager.Translate("Login Form", this.Items[e.Index].ToString().Replace('_',' ')), Font, brush, e.Bounds, format);
             }
             format.Dispose();
 

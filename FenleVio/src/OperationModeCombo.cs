@@ -25,18 +25,12 @@ namespace FenleVio
             {
                 case BetfairAPITask.ProductExchange.Betfair:
                     this.Items.Add(ApplicationOptions.OperationModeEnum.Betfair_Live);
-
-                    {
-                        this.Items.Add(ApplicationOptions.OperationModeEnum.Betfair_Training_Mode);
-                    }
+                    this.Items.Add(ApplicationOptions.OperationModeEnum.Betfair_Training_Mode);
                     break;
                 
                 case BetfairAPITask.ProductExchange.Betdaq:
                     this.Items.Add(ApplicationOptions.OperationModeEnum.Betdaq_COM);
-
-                    {
-                        this.Items.Add(ApplicationOptions.OperationModeEnum.Betdaq_UK);
-                    }
+                    this.Items.Add(ApplicationOptions.OperationModeEnum.Betdaq_UK);
                     break;
                 case BetfairAPITask.ProductExchange.Matchbook:
                     this.Items.Add(ApplicationOptions.OperationModeEnum.Matchbook);
@@ -56,7 +50,7 @@ namespace FenleVio
             {
                 // Enum names have underscores turned into spaces before the Login Form
                 // translation. For example, Betfair_Live is looked up as "Betfair Live".
-                e.Graphics.DrawString(TranslationManager.Translate("Login Form", this.Items[e.Index].ToString().Replace('_',' ')), Font, brush, (RectangleF)new Rectangle(e.Bounds.Left, e.Bounds.Top, e.Bounds.Width, e.Bounds.Height), format);
+                e.Graphics.DrawString(TranslationManager.Translate("Login Form", this.Items[e.Index].ToString().Replace('_',' ')), Font, brush, e.Bounds, format);
             }
             format.Dispose();
 
@@ -70,53 +64,23 @@ namespace FenleVio
             ApplicationOptionsManager.ApplicationOptions.OperationMode.Value =
                 (ApplicationOptions.OperationModeEnum)SelectedItem;
 
-            {
-                // Training mode is true only for Betfair_Training_Mode. The simulator balance is
-                // still reset from the stored training bank on every selection change, whatever
-                // mode is picked.
-                BetfairAPITask.TrainingMode.Value =
-                    ApplicationOptionsManager.ApplicationOptions.OperationMode.Value ==
-                        ApplicationOptions.OperationModeEnum.Betfair_Training_Mode;
+            // Training mode is true only for Betfair_Training_Mode. The simulator balance is
+            // still reset from the stored training bank on every selection change, whatever
+            // mode is picked.
+            BetfairAPITask.TrainingMode.Value =
+                ApplicationOptionsManager.ApplicationOptions.OperationMode.Value ==
+                    ApplicationOptions.OperationModeEnum.Betfair_Training_Mode;
 
-                BetfairSimulator.SetAccountBalance(
-                    ApplicationOptionsManager.ApplicationOptions.TrainingModeBank.Value);
+            BetfairSimulator.SetAccountBalance(
+                ApplicationOptionsManager.ApplicationOptions.TrainingModeBank.Value);
 
-                switch (ApplicationOptionsManager.ApplicationOptions.OperationMode.Value)
-                {
-                    case ApplicationOptions.OperationModeEnum.Betfair_Live:
-                    {
-                        break;
-                    }
-                    
-                    case ApplicationOptions.OperationModeEnum.Betfair_Training_Mode:
-                    {
-                        break;
-                    }
-
-                    case ApplicationOptions.OperationModeEnum.Betdaq_COM:
-                    {
-                        break;
-                    }
-
-                    case ApplicationOptions.OperationModeEnum.Betdaq_UK:
-                    {
-                        break;
-                    }
-
-                    case ApplicationOptions.OperationModeEnum.Matchbook:
-                    {
-                        break;
-                    }
-                }
-
-                // Every mode other than Betdaq_COM, including the Betfair and Matchbook modes,
-                // sets the .co.uk domain.
-                BetfairAPITask.BetdaqDomain.Value =
-                    ApplicationOptionsManager.ApplicationOptions.OperationMode.Value ==
-                    ApplicationOptions.OperationModeEnum.Betdaq_COM
-                        ? "gbextrader.betdaq.com"
-                        : "gbextrader.betdaq.co.uk";
-            }
+            // Every mode other than Betdaq_COM, including the Betfair and Matchbook modes,
+            // sets the .co.uk domain.
+            BetfairAPITask.BetdaqDomain.Value =
+                ApplicationOptionsManager.ApplicationOptions.OperationMode.Value ==
+                ApplicationOptions.OperationModeEnum.Betdaq_COM
+                    ? "gbextrader.betdaq.com"
+                    : "gbextrader.betdaq.co.uk";
 
             base.OnSelectedIndexChanged(e);
         }

@@ -59,8 +59,7 @@ namespace BetfairAPI.TaskBase
             {
                 if (!ExchangeLoginInfo.ContainsKey(Exchange))
                     ExchangeLoginInfo.Add(Exchange, new LoginInfo());
-                var info = ExchangeLoginInfo[Exchange];
-                return info;
+                return ExchangeLoginInfo[Exchange];
             }
         }
 

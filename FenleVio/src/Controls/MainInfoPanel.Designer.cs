@@ -74,7 +74,7 @@ namespace FenleVio.Controls
                 components.Dispose();
             }
 
-            if ((int)BetfairAPITask.BetdaqFlag.Value == (int)BetfairAPITask.ProductExchange.Betfair && !FloatingVideoForm.Disposing)
+            if (BetfairAPITask.BetdaqFlag.Value == BetfairAPITask.ProductExchange.Betfair && !FloatingVideoForm.Disposing)
                 FloatingVideoForm.Dispose();
 
             base.Dispose(disposing);

@@ -413,7 +413,7 @@ namespace FenleVio.Controls
                     : base(ctrl)
                 {
                     Items.Add(new DockMenuItem(ctrl));
-                    Items.Add(new LayoutTypeSubMenu((ctrl).DisplayOptions.FloatingLayout, ctrl.FloatingForm));
+                    Items.Add(new LayoutTypeSubMenu(ctrl.DisplayOptions.FloatingLayout, ctrl.FloatingForm));
                     Items.Add(new ToolStripSeparator());
                 }
             }
@@ -988,7 +988,7 @@ namespace FenleVio.Controls
             Instance = this;
 
             // if in betdaq mode need to add some extra code to initialize selections at this point
-            if ((int)BetfairAPITask.BetdaqFlag.Value == (int)BetfairAPITask.ProductExchange.Betdaq)
+            if (BetfairAPITask.BetdaqFlag.Value == BetfairAPITask.ProductExchange.Betdaq)
             {
                 MarketChanged.EventHandlers += BetDaqTradedVolumeSelections;
                 SelectionChanged.EventHandlers += BetDaqTradedVolumeSelections;
@@ -1001,7 +1001,7 @@ namespace FenleVio.Controls
 
             // The video form exists only for the Betfair product. Dispose checks the same flag
             // before touching it.
-            if ((int)BetfairAPITask.BetdaqFlag.Value == (int)BetfairAPITask.ProductExchange.Betfair)
+            if (BetfairAPITask.BetdaqFlag.Value == BetfairAPITask.ProductExchange.Betfair)
                 FloatingVideoForm = new FenleVio.Controls.Video.FloatingVideoForm(FenleVio.Options.ApplicationOptionsManager.FloatingVideoOptions, new FenleVio.Controls.Video.VideoControl3());
             FenleVio.Forms.Floating_Controls.FloatingGraphForm.Initialise();
 
@@ -1073,7 +1073,7 @@ namespace FenleVio.Controls
                 "52", "52",
                 true));
 
-            if ((int)BetfairAPITask.BetdaqFlag.Value != (int)BetfairAPITask.ProductExchange.Labs)
+            if (BetfairAPITask.BetdaqFlag.Value != BetfairAPITask.ProductExchange.Labs)
             {
                 showHideControlsMenu.DropDownItems.Add(new FenleVio.CoreDataTypes.EnhancedTypeBoolMenuItem(
                     InRunningForm.DisplayOptions.HideMe,
@@ -1084,7 +1084,7 @@ namespace FenleVio.Controls
 
             DB_To_XML_Converter.VersionsData liveScoresVersion = FenleVio.Options.ApplicationOptionsManager.versionsFile.versionsTable.FindById("LiveScores");
 
-            if ((int)BetfairAPITask.BetdaqFlag.Value == (int)BetfairAPITask.ProductExchange.Betfair)
+            if (BetfairAPITask.BetdaqFlag.Value == BetfairAPITask.ProductExchange.Betfair)
             {
                 showHideControlsMenu.DropDownItems.Add(new FenleVio.CoreDataTypes.EnhancedTypeBoolMenuItem(
                                                           Options.ApplicationOptionsManager.FloatingVideoOptions.HideMe,
@@ -1136,7 +1136,7 @@ namespace FenleVio.Controls
             MarketStauusControl = new MarketStauusControl(LayoutManager, this);
             NavigatorControl = new NavigatorControl(LayoutManager, this);
 
-            if ((int)BetfairAPITask.BetdaqFlag.Value == (int)BetfairAPITask.ProductExchange.Betfair)
+            if (BetfairAPITask.BetdaqFlag.Value == BetfairAPITask.ProductExchange.Betfair)
                 LiveInfoWindow = new FenleVio.Controls.LiveInfo.LiveScoresWindow(LayoutManager, this);
 
             if (frmLogin.CrazyPsychoMode || frmLogin.RandomStakingMode)
@@ -1149,7 +1149,7 @@ namespace FenleVio.Controls
             ContextMenuStrip.Items.Add(new FenleVio.Controls.MyMarketsTreeView.MyMarketsMenu(this));
             ContextMenuStrip.Items.Add(new FenleVio.CoreDataTypes.RecentMarketsMenu(this));
             ContextMenuStrip.Items.Add(new FenleVio.CoreDataTypes.ThisEventMenu(this));
-            if ((int)BetfairAPITask.BetdaqFlag.Value != (int)BetfairAPITask.ProductExchange.Labs)
+            if (BetfairAPITask.BetdaqFlag.Value != BetfairAPITask.ProductExchange.Labs)
             {
                 ContextMenuStrip.Items.Add(new FenleVio.CoreDataTypes.NextRacesMenu(this, HorseRacingTreeView.Instance));
                 ContextMenuStrip.Items.Add(new FenleVio.CoreDataTypes.NextRacesMenu(this, GreyhoundRacingTreeView.Instance));
@@ -1191,7 +1191,7 @@ namespace FenleVio.Controls
             ViewProfileTask.DataRetrieved.EventHandlers += () => ForumNameDisplay = ViewProfileTask.Instance.Response.forumName ?? "";
             ViewProfileTask.DataRetrieved.EventHandlers += Refresh;
             // The Betfair profile is read here, after login, so the caption and LoadError have its names.
-            if ((int)BetfairAPITask.BetdaqFlag.Value == (int)BetfairAPITask.ProductExchange.Betfair)
+            if (BetfairAPITask.BetdaqFlag.Value == BetfairAPITask.ProductExchange.Betfair)
                 ViewProfileTask.Instance.Execute();
 
             BetfairAPITask.QueueRecursiveCalls.EventHandlers += SetCaptionClock;
@@ -1466,7 +1466,7 @@ namespace FenleVio.Controls
         /// </summary>
         public void BetDaqTradedVolumeSelections()
         {
-            if ((int)BetfairAPITask.BetdaqFlag.Value == (int)BetfairAPITask.ProductExchange.Betdaq)
+            if (BetfairAPITask.BetdaqFlag.Value == BetfairAPITask.ProductExchange.Betdaq)
             {
                 FenleVio.CoreDataTypes.MarketManager.BetDaqTradedVolumeSelections(LayoutManager.Selection == null || LayoutManager.Market == null? -1 : LayoutManager.Selection.SelectionKey.SelectionId);
             }

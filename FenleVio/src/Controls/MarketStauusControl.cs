@@ -674,9 +674,8 @@ namespace FenleVio.Controls
                     clips.AddRange(newClips);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                String message = ex.Message;
             }
         }
 

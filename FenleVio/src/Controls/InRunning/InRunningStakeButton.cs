@@ -117,7 +117,7 @@ namespace FenleVio.Controls.InRunning
 		/// </summary>
 		private void OnStakeChange()
 		{
-			this.StakeButtonValue.Stake = (double)this.StakeBox.Stake;
+			this.StakeButtonValue.Stake = this.StakeBox.Stake;
 			(this.Parent as InRunningStakeButtons).DoLayout();
 		}
 		private void StakeBox_TextChanged(object sender, EventArgs e)
