@@ -903,9 +903,9 @@ namespace FenleVio
                     }
                 }
             }
-            catch (Exception ex4)
+            catch (Exception ex)
             {
-                ErrorManager.LogException(this, "LinkSelector_SelectedIndexChanged(object sender, EventArgs e)", ex4);
+                ErrorManager.LogException(this, "LinkSelector_SelectedIndexChanged(object sender, EventArgs e)", ex);
             }
         }
 
@@ -1089,22 +1089,22 @@ namespace FenleVio
             string text = TranslationManager.Translate("Useful Links Category", CategorySelector.Items[e.Index] as string);
             if ((e.State & DrawItemState.Selected) == DrawItemState.Selected)
             {
-                using (Brush brush = new SolidBrush(System.Drawing.Color.White))
+                using (Brush textBrush = new SolidBrush(System.Drawing.Color.White))
                 {
-                    using (Brush brush2 = new SolidBrush(System.Drawing.Color.DarkBlue))
+                    using (Brush backBrush = new SolidBrush(System.Drawing.Color.DarkBlue))
                     {
-                        e.Graphics.FillRectangle(brush2, e.Bounds);
-                        e.Graphics.DrawString(text, CategorySelector.Font, brush, e.Bounds.Left, e.Bounds.Top);
+                        e.Graphics.FillRectangle(backBrush, e.Bounds);
+                        e.Graphics.DrawString(text, CategorySelector.Font, textBrush, e.Bounds.Left, e.Bounds.Top);
                         return;
                     }
                 }
             }
-            using (Brush brush3 = new SolidBrush(System.Drawing.Color.White))
+            using (Brush backBrush = new SolidBrush(System.Drawing.Color.White))
             {
-                using (Brush brush4 = new SolidBrush(System.Drawing.Color.Black))
+                using (Brush textBrush = new SolidBrush(System.Drawing.Color.Black))
                 {
-                    e.Graphics.FillRectangle(brush3, e.Bounds);
-                    e.Graphics.DrawString(text, CategorySelector.Font, brush4, e.Bounds.Left, e.Bounds.Top);
+                    e.Graphics.FillRectangle(backBrush, e.Bounds);
+                    e.Graphics.DrawString(text, CategorySelector.Font, textBrush, e.Bounds.Left, e.Bounds.Top);
                 }
             }
         }
@@ -1118,22 +1118,22 @@ namespace FenleVio
             string text = TranslationManager.Translate("User Manual Name", LinkSelector.Items[e.Index] as string);
             if ((e.State & DrawItemState.Selected) == DrawItemState.Selected)
             {
-                using (Brush brush = new SolidBrush(System.Drawing.Color.White))
+                using (Brush textBrush = new SolidBrush(System.Drawing.Color.White))
                 {
-                    using (Brush brush2 = new SolidBrush(System.Drawing.Color.DarkBlue))
+                    using (Brush backBrush = new SolidBrush(System.Drawing.Color.DarkBlue))
                     {
-                        e.Graphics.FillRectangle(brush2, e.Bounds);
-                        e.Graphics.DrawString(text, LinkSelector.Font, brush, e.Bounds.Left, e.Bounds.Top);
+                        e.Graphics.FillRectangle(backBrush, e.Bounds);
+                        e.Graphics.DrawString(text, LinkSelector.Font, textBrush, e.Bounds.Left, e.Bounds.Top);
                         return;
                     }
                 }
             }
-            using (Brush brush3 = new SolidBrush(System.Drawing.Color.White))
+            using (Brush backBrush = new SolidBrush(System.Drawing.Color.White))
             {
-                using (Brush brush4 = new SolidBrush(System.Drawing.Color.Black))
+                using (Brush textBrush = new SolidBrush(System.Drawing.Color.Black))
                 {
-                    e.Graphics.FillRectangle(brush3, e.Bounds);
-                    e.Graphics.DrawString(text, LinkSelector.Font, brush4, e.Bounds.Left, e.Bounds.Top);
+                    e.Graphics.FillRectangle(backBrush, e.Bounds);
+                    e.Graphics.DrawString(text, LinkSelector.Font, textBrush, e.Bounds.Left, e.Bounds.Top);
                 }
             }
         }
@@ -1266,13 +1266,13 @@ namespace FenleVio
                 // block, so its exceptions are not reported by this catch.
                 InternetSetCookie(loginResp.header.sessionToken);
             }
-            catch (Exception e2)
+            catch (Exception ex)
             {
                 StatusLabel.Text = TranslationManager.Translate("Login Form", "Login Error");
                 StatusLabel.ForeColor = System.Drawing.Color.Red;
-                MessageBox.Show(TranslationManager.Translate("Login Form", "Error Message") + ":\r\n" + e2.Message, TranslationManager.Translate("Login Form", "Fatal Error"), MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                MessageBox.Show(TranslationManager.Translate("Login Form", "Error Message") + ":\r\n" + ex.Message, TranslationManager.Translate("Login Form", "Fatal Error"), MessageBoxButtons.OK, MessageBoxIcon.Hand);
                 LoginButton.Enabled = true;
-                ErrorManager.LogException(this, "LoginCode", e2);
+                ErrorManager.LogException(this, "LoginCode", ex);
                 return;
             }
             loggedIn();
@@ -1384,18 +1384,18 @@ namespace FenleVio
             }
             if (BetfairAPI.TaskBase.BetfairAPITask.BetdaqFlag.Value != BetfairAPI.TaskBase.BetfairAPITask.ProductExchange.Betfair)
             {
-                foreach (object item2 in CategorySelector.Items)
+                foreach (object item in CategorySelector.Items)
                 {
-                    if (item2.ToString() == "Betfair Results")
+                    if (item.ToString() == "Betfair Results")
                     {
-                        list.Add(item2);
+                        list.Add(item);
                     }
                 }
                 CategorySelector.Items.Remove(list);
             }
-            foreach (object item3 in list)
+            foreach (object item in list)
             {
-                CategorySelector.Items.Remove(item3);
+                CategorySelector.Items.Remove(item);
             }
             CategorySelector.Visible = true;
             LinkSelector.Visible = true;
