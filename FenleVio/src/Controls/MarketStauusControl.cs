@@ -251,14 +251,7 @@ namespace FenleVio.Controls
                 if (BetfairAPI.Betdaq.Proxy.BetdaqService.Instance.BlacklistedUntil != DateTime.MinValue)
                 {
                     var blacklistRemaining = BetfairAPI.Betdaq.Proxy.BetdaqService.Instance.BlacklistedUntil - DateTime.Now;
-                    // Floor of TotalHours lets spans over a day keep counting in hours, e.g.
-                    // 27:05:09. A time already past is shown with a leading minus built from
-                    // absolute parts, because the format strings cannot show a negative TimeSpan
-                    // directly.
-                    if (blacklistRemaining.TotalSeconds >= 0)
-                        APIDelayLabel.Text = String.Format("{0:00}:{1:00}:{2:00}", Math.Floor(blacklistRemaining.TotalHours), blacklistRemaining.Minutes, blacklistRemaining.Seconds);
-                    else
-                        APIDelayLabel.Text = String.Format("-{0:00}:{1:00}:{2:00}", Math.Floor(Math.Abs(blacklistRemaining.TotalHours)), Math.Abs(blacklistRemaining.Minutes), Math.Abs(blacklistRemaining.Seconds));
+                    APIDelayLabel.Text = SignedHours(blacklistRemaining);
                 }
                 else
                 {
@@ -433,6 +426,19 @@ namespace FenleVio.Controls
                 LastErrorLabel.Visible = false;
                 DoLayout();
             }
+        }
+
+        /// <summary>
+        /// A span as hh:mm:ss. Floor of TotalHours lets spans over a day keep counting in hours,
+        /// e.g. 27:05:09. A time already past is shown with a leading minus built from absolute
+        /// parts, because the format strings cannot show a negative TimeSpan directly.
+        /// </summary>
+        public static string SignedHours(TimeSpan span)
+        {
+            if (span.TotalSeconds >= 0)
+                return String.Format("{0:00}:{1:00}:{2:00}", Math.Floor(span.TotalHours), span.Minutes, span.Seconds);
+            else
+                return String.Format("-{0:00}:{1:00}:{2:00}", Math.Floor(Math.Abs(span.TotalHours)), Math.Abs(span.Minutes), Math.Abs(span.Seconds));
         }
 
         protected override void OnSizeChanged(EventArgs e)

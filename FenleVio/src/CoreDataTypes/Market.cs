@@ -168,17 +168,12 @@ namespace FenleVio.CoreDataTypes
         }
 
         /// <summary>
-        /// The time to the scheduled start as hh:mm:ss (hours past a day keep counting), with a
-        /// leading '-' once the start has passed; the status panel colours it by that sign.
+        /// The time to the scheduled start, with a leading '-' once the start has passed; the status
+        /// panel colours it by that sign.
         /// </summary>
         string TimeToOff
         {
-            get
-            {
-                var t = StartTime.ToUniversalTime() - DateTime.UtcNow;
-                var a = t.Duration();
-                return (t.Ticks < 0 ? "-" : "") + string.Format("{0:00}:{1:00}:{2:00}", Math.Floor(a.TotalHours), a.Minutes, a.Seconds);
-            }
+            get { return FenleVio.Controls.MarketStauusControl.SignedHours(StartTime.ToUniversalTime() - DateTime.UtcNow); }
         }
 
         /// <summary>
